@@ -5,7 +5,6 @@ using Sirenix.Serialization;
 using UnityEngine;
 using UnityEngine.Tilemaps;
 using CYVATRAMultiplatform.Scripts.SaveSystem;
-using Sirenix.Serialization.AOT;
 
 /// <summary>
 /// Single shared asset holding the weighted tile patterns used to bias generation.

@@ -12,7 +12,6 @@ using Magic.Packages.MagicLoading.Runtime.Loading;
 using Magic.RoomEditor;
 using Sirenix.Serialization;
 using Magic.SceneManagement;
-using Magic.SceneManagement.Config;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
 using UnityEngine.SceneManagement;
@@ -575,6 +574,7 @@ namespace DefaultNamespace.General
                         
                         var doorRefs = door.secretRoomGpe.GetComponent<ISetRoomRefrences>();
                         
+                        doorRefs.SetRoomDataReferences(loadedRoomData, door);
                         doorRefs.SetOtherDoorReference(correspondingRoom, correspondingRoomDoor);
                         doorRefs.RegisterEvent();
                         
@@ -592,6 +592,7 @@ namespace DefaultNamespace.General
                             continue;
                         }
                         
+                        otherDoorRefs.SetRoomDataReferences(correspondingRoom, correspondingRoomDoor);
                         otherDoorRefs.SetOtherDoorReference(loadedRoomData, door);
                         otherDoorRefs.RegisterEvent();
                     }
@@ -742,6 +743,7 @@ namespace DefaultNamespace.General
 
                 if (lastRoom != null)
                 {
+                    CurrentPlayerRoom = lastRoom;
                     if (!traversedRooms.Contains(lastRoom))
                     {
                         onEnterRoom?.Invoke(lastRoom);
@@ -1267,22 +1269,22 @@ namespace DefaultNamespace.General
             Vector2 decal = new Vector2(0, 0);
             Vector2 decalOfOldRoom = new Vector2(0, 0);
 
-            // The extra unit offset depends on the other door's orientation. UP and LEFT shift the
-            // new room by +1 on the other side; DOWN and RIGHT subtract 1 on this side. For
+            // The extra unit offset depends on the other door's orientation, so the new room lies
+            // beyond that door: Up and Right add 1 on the other side; Down and Left subtract 1. For
             // example, other room at (10,0), other door local (3,5) facing UP, my door local (3,0)
             // gives (13,6) − (3,0) = (10,6).
             switch (otherRoomDoor.orientation)
             {
-                case Door.Orientation.UP:
+                case Door.Orientation.Up:
                     decal.y = 1;
                     break;
-                case Door.Orientation.LEFT:
+                case Door.Orientation.Right:
                     decal.x = 1;
                     break;
-                case Door.Orientation.DOWN:
+                case Door.Orientation.Down:
                     decalOfOldRoom.y = 1;
                     break;
-                case Door.Orientation.RIGHT:
+                case Door.Orientation.Left:
                     decalOfOldRoom.x = 1;
                     break;
             }

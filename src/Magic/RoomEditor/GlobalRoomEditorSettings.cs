@@ -1,4 +1,3 @@
-using Magic.Roguelike;
 using Sirenix.OdinInspector;
 using Sirenix.Serialization;
 using UnityEngine;

@@ -18,7 +18,7 @@ namespace Magic.RoomEditor
 		[SerializeField, HideInInspector]
 		private SerializationData serializationData;
 
-		public override void GetTileData( Vector3Int position, ITilemap tilemap, ref TileData tileData )
+		public override void GetTileData( Vector3Int position, ITilemap tilemap, ref UnityEngine.Tilemaps.TileData tileData )
 		{
 			// The sprite is set before the base call, which fills in the remaining tile data.
 			tileData.sprite = this.sprite;

@@ -31,7 +31,7 @@ namespace Magic.RoomEditor
             // Until the icon asset has loaded, the display is put off until the loaded flag
             // becomes true.
             if (!loaded) 
-                MagicUtility.RunWhenTrue(EffectiveDisplay, GetLoaded);
+                StartCoroutine(MagicUtility.RunWhenTrue(EffectiveDisplay, GetLoaded));
             else
                 EffectiveDisplay();
         }

@@ -7,7 +7,6 @@ using Magic.Helpers;
 using Magic.Packages.MagicLoading.Runtime.Loading;
 using MagicLoading.Runtime.Utility;
 using Sirenix.OdinInspector;
-using Sirenix.Utilities;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.Serialization;

@@ -29,7 +29,7 @@ namespace Magic.RoomEditor
         public ProceduralKitSettingFrieze wallFrieze;
 
         [Space]
-        public EditorRoom.TileLayers layer = EditorRoom.TileLayers.Layer0;
+        public EditorRoom.TileLayers layer = EditorRoom.TileLayers.Ground;
         public EditorRoom.TileLayers[] layers;
 
         public bool includeOutsidePattern = true;

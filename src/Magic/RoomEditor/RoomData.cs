@@ -1,17 +1,14 @@
 using DefaultNamespace.General;
 using Magic.Generator;
 using Magic.Helpers;
-using DefaultNamespace.Ingredients;
 using Magic.Visual;
 using MapData;
-using CYVATRA.Network.Shared;
 using Sirenix.OdinInspector;
 using Sirenix.Serialization;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Serialization;
-using IDoorDisable = DefaultNamespace.Ingredients.IDoorDisable;
 namespace Magic.RoomEditor
 {
     /// <summary>
@@ -195,10 +192,10 @@ namespace Magic.RoomEditor
                     {
                         doorCoords.x = tile % mapSize.x;
                         doorCoords.y = tile / mapSize.x;
-                        // Only the Exit flag is cleared; all other flags on the tile stay as they
+                        // Only the Door flag is cleared; all other flags on the tile stay as they
                         // were.
                         TileType newTile = GetGroundTileAtCoords(doorPos.x + doorCoords.x, doorPos.y + doorCoords.y)
-                            .type & ~TileType.Exit;
+                            .type & ~TileType.Door;
                         SetGroundTileAtCoords(doorPos.x + doorCoords.x, doorPos.y + doorCoords.y, newTile);
                     }
 

@@ -1,0 +1,122 @@
+using System;
+using System.Linq;
+using System.Reflection;
+using DefaultNamespace.General;
+using Magic.RoomEditor;
+using MagicLibrary;
+using UnityEngine;
+using UnityEngine.EventSystems;
+
+/// <summary>
+/// Plays the engine: builds the content, then reads typed lines. A console command goes to the
+/// CUDLR console; the host lines below stand for the player and the game's menus. After each line
+/// it runs frames and prints what changed.
+/// </summary>
+public static class Program
+{
+    const int FramesPerLine = 10;
+
+    static GameContent content;
+    static string lastState = "";
+
+    public static void Main()
+    {
+        content = GameContent.Build();
+        Console.WriteLine("Started. Console commands: LoadLevelLayout <name>, LoadGraphAndGenerate <guid>, InitializeSeedValue <n>, AddCurrentSeedToClipboard, ReloadLevel.");
+        Console.WriteLine("Host lines: move <x> <y>, step <frames>, map mini|full|teleport|none, axis <name> <value>, teleport, save, load, menu.");
+        string line;
+        while ((line = Console.ReadLine()) != null)
+        {
+            line = line.Trim();
+            if (line.Length == 0 || line.StartsWith("#"))
+            {
+                continue;
+            }
+
+            Console.WriteLine("> " + line);
+            var frames = Run(line.Split(' ', StringSplitOptions.RemoveEmptyEntries));
+            EngineHost.Step(frames);
+            PrintChanges();
+        }
+    }
+
+    static int Run(string[] words)
+    {
+        var map = content.miniMap;
+        switch (words[0])
+        {
+            case "step":
+                return int.Parse(words[1]);
+            case "move":
+                content.player.position = new Vector3(float.Parse(words[1]), float.Parse(words[2]), 0);
+                break;
+            case "axis":
+                EngineHost.SetAxis(words[1], float.Parse(words[2]));
+                break;
+            case "map" when words[1] == "mini":
+                map.SetDisplayToMiniMap();
+                break;
+            case "map" when words[1] == "full":
+                map.SetDisplayToFullMap();
+                break;
+            case "map" when words[1] == "teleport":
+                map.SetDisplayToTeleportMap();
+                break;
+            case "map":
+                map.SetDisplayToNoMap();
+                break;
+            case "teleport":
+                // The teleport menu: the selected teleporter icon, or any, is chosen.
+                if (EventSystem.current.currentSelectedGameObject == null)
+                {
+                    map.SelectAnyTeleporter();
+                }
+
+                var selected = EventSystem.current.currentSelectedGameObject;
+                if (selected == null)
+                {
+                    Console.WriteLine("no teleporter on the map");
+                    break;
+                }
+
+                map.SetTeleporterPlayer(selected.GetComponentInChildren<MapIcon>().AssociatedObject);
+                EventSystem.current.SetSelectedGameObject(null);
+                break;
+            case "save":
+                SaveManager.Save<BasicRoomEditorSlotData>();
+                Console.WriteLine("saved " + SaveManager.GetSlotPath(0) + ": " + System.IO.File.ReadAllText(SaveManager.GetSlotPath(0)));
+                break;
+            case "load":
+                SaveManager.Load<BasicRoomEditorSlotData>();
+                Console.WriteLine("loaded; banned rooms: " + string.Join(",", Magic.Generator.LevelGenerator.Instance.GetRunBannedRooms()));
+                break;
+            case "menu":
+                content.levelManager.GoBackToMainMenu(scenes => Console.WriteLine("main menu loaded: " + scenes[0].name));
+                break;
+            default:
+                CUDLR.Console.Run(string.Join(" ", words));
+                break;
+        }
+
+        return FramesPerLine;
+    }
+
+    static void PrintChanges()
+    {
+        var rooms = RoomHandler.roomList.Select(r => r.gameObject.scene.name + "@" + r.CachedPos).ToList();
+        var manager = content.levelManager;
+        var map = content.miniMap;
+        var mapImage = map.mapImage.GetComponent<UnityEngine.UI.RawImage>();
+        var mode = typeof(MiniMap).GetField("mapMode", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(map);
+        var zoom = typeof(MiniMap).GetField("zoom", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(map);
+        var icons = map.mapImage.transform.childCount;
+        var state = "rooms loaded: " + (rooms.Count == 0 ? "none" : string.Join(", ", rooms)) + Environment.NewLine +
+                    "player at " + (Vector2)content.player.position + " in " + (manager.CurrentPlayerRoom ? manager.CurrentPlayerRoom.gameObject.scene.name : "no room") + Environment.NewLine +
+                    "map: " + mode + ", zoom " + zoom + ", texture " + (mapImage.texture ? mapImage.texture.width + "x" + mapImage.texture.height : "none") + ", icons " + icons;
+        if (state != lastState)
+        {
+            Console.WriteLine(state);
+            lastState = state;
+        }
+    }
+}
