@@ -34,8 +34,10 @@ namespace CUDLR
 			var words = line.Split( ' ', StringSplitOptions.RemoveEmptyEntries );
 			if( words.Length == 0 )
 				return;
+			var own = typeof( CommandAttribute ).Assembly.GetName().Name;
 			var method = AppDomain.CurrentDomain.GetAssemblies()
-				.SelectMany( a => { try { return a.GetTypes(); } catch( ReflectionTypeLoadException ) { return Type.EmptyTypes; } } )
+				.Where( a => a.GetReferencedAssemblies().Any( r => r.Name == own ) )
+				.SelectMany( a => a.GetTypes() )
 				.SelectMany( t => t.GetMethods( BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic ) )
 				.FirstOrDefault( m => m.GetCustomAttribute<CommandAttribute>()?.m_command == words[ 0 ] );
 			if( method == null )

@@ -192,9 +192,9 @@ namespace DefaultNamespace.General
 
         private static IEnumerator WaitForUnload(List<AsyncOperation> operations, Action then)
         {
-            foreach (var operation in operations)
+            while (operations.Any(o => !o.isDone))
             {
-                yield return operation;
+                yield return null;
             }
 
             then();
