@@ -71,8 +71,8 @@ public class VisualLink : MonoBehaviour
             // distance and the direction.
             if(is2D)
             {
-                a = new Vector3(a.x, a.y, a.z + b.z);
                 b = new Vector3(b.x, b.y, a.z + b.z);
+                a = new Vector3(a.x, a.y, b.z);
             }
 
 
