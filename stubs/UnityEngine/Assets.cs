@@ -46,7 +46,6 @@ namespace UnityEngine
 		}
 
 		public Color GetPixel( int x, int y ) => pixels[ y * width + x ];
-		public Color[] GetPixels() => (Color[])pixels.Clone();
 		public void Apply() { }
 	}
 
@@ -85,9 +84,7 @@ namespace UnityEngine
 		readonly Dictionary<int, float> floats = new Dictionary<int, float>();
 		readonly Dictionary<int, Color> colors = new Dictionary<int, Color>();
 
-		public Shader shader { get; }
-
-		public Material( Shader shader ) => this.shader = shader;
+		public Material( Shader shader ) { }
 
 		public void SetFloat( int nameID, float value ) => floats[ nameID ] = value;
 		public float GetFloat( int nameID ) => floats.TryGetValue( nameID, out var v ) ? v : 0f;
@@ -97,9 +94,7 @@ namespace UnityEngine
 
 	public class Sprite : Object
 	{
-		public Texture2D texture { get; private set; }
-
-		public static Sprite Create( Texture2D texture, Rect rect, Vector2 pivot ) => new Sprite { texture = texture };
+		public static Sprite Create( Texture2D texture, Rect rect, Vector2 pivot ) => new Sprite();
 	}
 
 	public class Mesh : Object { }

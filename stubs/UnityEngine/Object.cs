@@ -159,7 +159,6 @@ namespace UnityEngine
 
 		public GameObject gameObject => owner;
 		public Transform transform => owner.transform;
-		public string tag { get => owner.tag; set => owner.tag = value; }
 
 		public bool CompareTag( string t ) => owner.tag == t;
 		public T GetComponent<T>() => owner.GetComponent<T>();
@@ -194,7 +193,7 @@ namespace UnityEngine
 		public Quaternion localRotation { get; set; } = Quaternion.identity;
 		public Vector3 localScale { get; set; } = Vector3.one;
 
-		public Transform parent { get => parentField; set => SetParent( value, true ); }
+		public Transform parent => parentField;
 		public int childCount => children.Count;
 		public Transform GetChild( int index ) => children[ index ];
 

@@ -21,7 +21,6 @@ namespace UnityEngine.SceneManagement
 		internal int handle;
 
 		public string name => SceneManager.names.TryGetValue( handle, out var n ) ? n : null;
-		public bool isLoaded => SceneManager.loaded.Contains( handle );
 		public bool IsValid() => handle != 0;
 
 		public GameObject[] GetRootGameObjects()
@@ -65,8 +64,6 @@ namespace UnityEngine.SceneManagement
 		}
 
 		static SceneManager() => Reset();
-
-		public static Scene GetActiveScene() => active;
 
 		public static Scene LoadScene( string sceneName, LoadSceneParameters parameters )
 		{

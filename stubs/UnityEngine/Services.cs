@@ -67,15 +67,10 @@ namespace UnityEngine
 	public class AsyncOperation
 	{
 		public bool isDone { get; private set; }
-		public event Action<AsyncOperation> completed;
 
 		internal static AsyncOperation Done() => new AsyncOperation { isDone = true };
 
-		internal void Complete()
-		{
-			isDone = true;
-			completed?.Invoke( this );
-		}
+		internal void Complete() => isDone = true;
 	}
 
 	public static class Graphics
