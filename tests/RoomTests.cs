@@ -22,6 +22,9 @@ public class RoomTests : World
     {
         var room = LoadRoomAt("Hub", new Vector2(10, 0));
         room.tileSize = 2;
+        // A scene loaded without the scheduler stays where it was built.
+        var vault = SceneManager.LoadScene("Vault", new LoadSceneParameters(LoadSceneMode.Additive));
+        Assert.Equal(Vector2.zero, vault.GetRootGameObjects()[0].GetComponent<RoomData>().CachedPos);
         Assert.Equal(new Vector2(10, 0), room.CachedPos);
         Assert.Equal("Hub_RoomData", room.name);
         Assert.Equal(new Vector2(15, 7), room.CellToWorld(new Vector2Int(2, 3)));
@@ -70,19 +73,25 @@ public class RoomTests : World
     {
         var hub = LoadRoomAt("Hub", Vector2.zero);
         var right = hub.doorList[1];
-        hub.groundTileMap[19 + 20 * 5].type = TileType.OneWay;
         hub.DisableDoorWall(right);
         Assert.False(right.doorObj.activeSelf);
-        // The first cell's OneWay is given to every cell of the door.
-        Assert.Equal(TileType.OneWay, TileAt(hub, 19, 6));
+        Assert.Equal(TileType.None, TileAt(hub, 19, 5));
+        Assert.Equal(TileType.None, TileAt(hub, 19, 6));
         Assert.Equal(TileType.Ground, TileAt(hub, 19, 7));
 
+        // A OneWay door stays OneWay.
+        var left = hub.doorList[0];
+        hub.groundTileMap[20 * 5].type = hub.groundTileMap[20 * 6].type = TileType.OneWay;
+        hub.DisableDoorWall(left);
+        Assert.Equal(TileType.OneWay, TileAt(hub, 0, 6));
+
+        // New doors clear the Door flag of the listed cells only.
         hub.useNewDoors = true;
-        var up = hub.doorList[2];
-        hub.DisableDoorWall(up);
+        hub.groundTileMap[8 + 20 * 11].type = TileType.Ground | TileType.Door;
+        hub.DisableDoorWall(hub.doorList[2]);
         Assert.Equal(TileType.Ground, TileAt(hub, 9, 11));
         Assert.Equal(TileType.Ground, TileAt(hub, 10, 11));
-        Assert.Equal(TileType.Ground | TileType.Door, TileAt(hub, 0, 5));
+        Assert.Equal(TileType.Ground | TileType.Door, TileAt(hub, 8, 11));
     }
 
     [Fact]

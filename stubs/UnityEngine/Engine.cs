@@ -114,13 +114,6 @@ namespace UnityEngine
 				MoveToScene( child.gameObject, scene );
 		}
 
-		internal static void DestroyNowAll( IEnumerable<GameObject> objects, Action then )
-		{
-			foreach( var g in objects )
-				DestroyNow( g );
-			then();
-		}
-
 		internal static void DestroyLater( Object o )
 		{
 			if( o && !pendingDestroy.Contains( o ) )
@@ -231,13 +224,6 @@ namespace UnityEngine
 		/// <summary>Instantiate: a deep copy whose references inside the copied hierarchy point at the copies.</summary>
 		internal static T Clone<T>( T original, Transform parent, Action<GameObject> place ) where T : Object
 		{
-			if( original is ScriptableObject so )
-			{
-				var copy = (ScriptableObject)Activator.CreateInstance( so.GetType(), true );
-				CopyFields( so, copy, new Dictionary<object, object>() );
-				copy.name = so.name + "(Clone)";
-				return (T)(Object)copy;
-			}
 			var root = original is Component oc ? oc.gameObject : (GameObject)(Object)original;
 			var map = new Dictionary<object, object>();
 			var rootCopy = CloneObjects( root, map );

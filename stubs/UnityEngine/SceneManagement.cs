@@ -74,7 +74,11 @@ namespace UnityEngine.SceneManagement
 			}
 			if( parameters.loadSceneMode == LoadSceneMode.Single )
 				foreach( var h in loaded.ToList() )
-					Engine.DestroyNowAll( new Scene { handle = h }.GetRootGameObjects(), () => loaded.Remove( h ) );
+				{
+					foreach( var root in new Scene { handle = h }.GetRootGameObjects() )
+						Engine.DestroyNow( root );
+					loaded.Remove( h );
+				}
 			var scene = NewScene( sceneName );
 			if( parameters.loadSceneMode == LoadSceneMode.Single )
 				active = scene;

@@ -91,15 +91,7 @@ namespace Magic.Packages.MagicLoading.Runtime.Loading
 
         public static void Release(GameObject gameObject, bool destroy)
         {
-            var pooledObject = gameObject ? gameObject.GetComponent<PooledObject>() : null;
-            if (pooledObject)
-            {
-                Release(pooledObject, destroy, false);
-            }
-            else if (gameObject)
-            {
-                Object.Destroy(gameObject);
-            }
+            Release(gameObject ? gameObject.GetComponent<PooledObject>() : null, destroy, false);
         }
 
         /// <summary>
