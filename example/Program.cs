@@ -17,7 +17,7 @@ public static class Program
     const int FramesPerLine = 10;
 
     static GameContent content;
-    static string lastState = "";
+    static string[] lastState = { "", "", "" };
 
     public static void Main()
     {
@@ -110,13 +110,20 @@ public static class Program
         var mode = typeof(MiniMap).GetField("mapMode", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(map);
         var zoom = typeof(MiniMap).GetField("zoom", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(map);
         var icons = map.mapImage.transform.childCount;
-        var state = "rooms loaded: " + (rooms.Count == 0 ? "none" : string.Join(", ", rooms)) + Environment.NewLine +
-                    "player at " + (Vector2)content.player.position + " in " + (manager.CurrentPlayerRoom ? manager.CurrentPlayerRoom.gameObject.scene.name : "no room") + Environment.NewLine +
-                    "map: " + mode + ", zoom " + zoom + ", texture " + (mapImage.texture ? mapImage.texture.width + "x" + mapImage.texture.height : "none") + ", icons " + icons;
-        if (state != lastState)
+        var state = new[]
         {
-            Console.WriteLine(state);
-            lastState = state;
+            "rooms loaded: " + (rooms.Count == 0 ? "none" : string.Join(", ", rooms)),
+            "player at " + (Vector2)content.player.position + " in " + (manager.CurrentPlayerRoom ? manager.CurrentPlayerRoom.gameObject.scene.name : "no room"),
+            "map: " + mode + ", zoom " + zoom + ", texture " + (mapImage.texture ? mapImage.texture.width + "x" + mapImage.texture.height : "none") + ", icons " + icons
+        };
+        for (int i = 0; i < state.Length; i++)
+        {
+            if (state[i] != lastState[i])
+            {
+                Console.WriteLine(state[i]);
+            }
         }
+
+        lastState = state;
     }
 }

@@ -276,7 +276,7 @@ namespace UnityEngine
 			{
 				foreach( var f in t.GetFields( BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly ) )
 				{
-					if( f.IsInitOnly || f.IsNotSerialized || typeof( Delegate ).IsAssignableFrom( f.FieldType ) )
+					if( f.IsInitOnly || f.IsDefined( typeof( NonSerializedAttribute ) ) || typeof( Delegate ).IsAssignableFrom( f.FieldType ) )
 						continue;
 					if( f.IsPublic || f.IsDefined( typeof( SerializeField ) ) )
 						f.SetValue( to, CloneValue( f.GetValue( from ), map ) );
@@ -306,7 +306,7 @@ namespace UnityEngine
 					return copy;
 			}
 			var type = v.GetType();
-			if( type.IsValueType || !type.IsSerializable )
+			if( type.IsValueType || !type.IsDefined( typeof( SerializableAttribute ), false ) )
 				return v;
 			var clone = Activator.CreateInstance( type, true );
 			CopyFields( v, clone, map );
