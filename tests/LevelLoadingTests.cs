@@ -204,6 +204,17 @@ public class LevelLoadingTests : World
         Assert.Equal(1, LoadedRoom("CaveB").runtimeLayoutIndex);
         Assert.Equal(1, LoadedRoom("CaveB").runtimeIndexInGraph);
         Assert.Same(second, LoadedRoom("CaveB").LevelLayout);
+
+        var world = new GameObject("World loader");
+        world.SetActive(false);
+        var worldComponent = world.AddComponent<LoadAdditionnalLevelLayout>();
+        worldComponent.toLoad = CaveChain("CaveC");
+        worldComponent.position = new Vector2(300, 0);
+        world.transform.position = new Vector3(10, 10, 0);
+        world.SetActive(true);
+        Step();
+        Assert.Equal(new Vector2(300, 0), LoadedRoom("CaveC").CachedPos);
+        Assert.Equal(2, LoadedRoom("CaveC").runtimeLayoutIndex);
     }
 
     [Fact]
