@@ -39,7 +39,7 @@ public class GenerationTests : World
             }
         }
 
-        Assert.Equal(Rooms(layout).Select(r => r.Item1), LevelGenerator.Instance.GetRunBannedRooms());
+        Assert.Equal(Rooms(layout).Select(r => r.Item1.Replace("_room", "").ToLower()), LevelGenerator.Instance.GetRunBannedRooms());
         Assert.Equal(LevelGenerator.Instance.GetSettings.seed, Manager.GetCurrentLevelSeed());
     }
 

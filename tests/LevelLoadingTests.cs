@@ -34,7 +34,7 @@ public class LevelLoadingTests : World
     }
 
     [Fact]
-    public void LoadLevelLayoutLoadsTheFirstRoomAtOnceThenItsNeighbours()
+    public void LoadLevelLayoutLoadsTheFirstRoomNextFrameThenItsNeighbours()
     {
         var loaded = new List<string>();
         int allLoaded = 0;
@@ -42,8 +42,12 @@ public class LevelLoadingTests : World
         Manager.onAllRoomsLoaded += () => allLoaded++;
 
         LevelManager.LoadLevelLayout(true, content.castle);
+        Assert.Empty(loaded);
+        Step(1);
         Assert.Equal(new[] { "Hub" }, loaded);
         Assert.Equal(Vector2.zero, LoadedRoom("Hub").CachedPos);
+        Assert.Equal(1, LoadedRoom("Hub").distanceToFinishRoom);
+        Assert.Equal(UnityEngine.Scripting.GarbageCollector.Mode.Disabled, UnityEngine.Scripting.GarbageCollector.GCMode);
         Step();
         Assert.Equal(new[] { "Hub", "Hall", "Tower", "Vault" }, loaded);
         Assert.Equal(1, allLoaded);
@@ -94,11 +98,13 @@ public class LevelLoadingTests : World
         Assert.Equal((hub, toVault, vault, vault.doorList[0]), (secret.room, secret.door, secret.otherRoom, secret.otherDoor));
         Assert.Equal((vault, hub), (otherSide.room, otherSide.otherRoom));
 
+        // Each door cell keeps its own OneWay state.
+        vault.groundTileMap[19 + vault.mapSize.x * 6].type = TileType.OneWay;
         otherSide.Open();
         Assert.False(toVault.doorObj.activeSelf);
         Assert.False(vault.doorList[0].doorObj.activeSelf);
         Assert.Equal(TileType.None, TileAt(hub, 0, 6));
-        Assert.Equal(TileType.None, TileAt(vault, 19, 5));
+        Assert.Equal(new[] { TileType.None, TileType.OneWay }, new[] { TileAt(vault, 19, 5), TileAt(vault, 19, 6) });
     }
 
     [Fact]
@@ -204,6 +210,7 @@ public class LevelLoadingTests : World
         Assert.Equal(1, LoadedRoom("CaveB").runtimeLayoutIndex);
         Assert.Equal(1, LoadedRoom("CaveB").runtimeIndexInGraph);
         Assert.Same(second, LoadedRoom("CaveB").LevelLayout);
+        Assert.Equal(new[] { LoadedRoom("CaveA") }, LoadedRoom("CaveB").neighbors);
 
         var world = new GameObject("World loader");
         world.SetActive(false);

@@ -14,6 +14,7 @@ public class RoomTests : World
         Scene scene = default;
         LoadScheduler.singleton.ForceNextSceneLoadingSynchronous = true;
         LoadScheduler.LoadScene(LevelDatabase.GetRoomByName(sceneName).GetDescriptor<LevelDescriptor>(), position, scenes => scene = scenes[0], LoadSceneMode.Additive);
+        Step(1);
         return scene.GetRootGameObjects()[0].GetComponent<RoomData>();
     }
 

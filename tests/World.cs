@@ -24,6 +24,7 @@ public abstract class World : IDisposable
         LoadSchedulerNotifier.isUnloading = false;
         LevelGenerator.Instance = new LevelGenerator();
         RoomHandler.roomList.Clear();
+        UnityEngine.Scripting.GarbageCollector.GCMode = UnityEngine.Scripting.GarbageCollector.Mode.Enabled;
         content = GameContent.Build();
         Application.logMessageReceived = (text, stack, type) =>
         {

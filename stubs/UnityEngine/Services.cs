@@ -1,6 +1,6 @@
 // Stand-in for Unity's static services: Time (a fixed step each frame), Random (Unity's ranges),
 // Debug (writes to the console), Application, Input, GUIUtility, Resources, and the renderer's
-// Graphics, GL and Gizmos, which draw nothing.
+// Graphics, GL and Gizmos, which draw nothing; Scripting's GarbageCollector only holds its mode.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -96,5 +96,15 @@ namespace UnityEngine
 	{
 		void OnBeforeSerialize();
 		void OnAfterDeserialize();
+	}
+}
+
+namespace UnityEngine.Scripting
+{
+	public static class GarbageCollector
+	{
+		public enum Mode { Disabled, Enabled }
+
+		public static Mode GCMode { get; set; } = Mode.Enabled;
 	}
 }

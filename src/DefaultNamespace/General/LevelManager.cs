@@ -1223,12 +1223,10 @@ namespace DefaultNamespace.General
 
                 if (neighborsIfExists != null)
                 {
-                    // This lookup ignores the layout index, so with several layouts it may return
-                    // a room from another layout rather than neighborsIfExists.
-                    currentRoom.neighbors.Add(RegisteredRooms.FirstOrDefault(r => r.runtimeIndexInGraph == connection.otherNodeGraphIndex));
+                    currentRoom.neighbors.Add(neighborsIfExists);
                     neighborsIfExists.neighbors.Add(currentRoom);
 
-                    currentRoom.closeRooms.AddUniqueList(RegisteredRooms.FirstOrDefault(r => r.runtimeIndexInGraph == connection.otherNodeGraphIndex));
+                    currentRoom.closeRooms.AddUniqueList(neighborsIfExists);
                     neighborsIfExists.closeRooms.AddUniqueList(currentRoom);
 
                     continue;

@@ -12,8 +12,9 @@ using UnityEngine.SceneManagement;
 namespace DefaultNamespace.General
 {
     /// <summary>
-    /// Loads scenes through the SceneManager, one request a frame or at once when asked, places
-    /// them where they were asked for, and unloads them with a callback once they are gone.
+    /// Loads scenes through the SceneManager, one request a frame, a forced-synchronous one ahead of
+    /// the queue, places them where they were asked for, and unloads them with a callback once they
+    /// are gone.
     /// </summary>
     public class LoadScheduler : SingletonMagic<LoadScheduler>
     {
@@ -42,6 +43,11 @@ namespace DefaultNamespace.General
         public List<LoadedScene> loadedScenes = new List<LoadedScene>();
 
         private readonly Queue<Request> requests = new Queue<Request>();
+
+        /// <summary>
+        /// The forced-synchronous request; as SceneManager.LoadScene, it loads at the next frame.
+        /// </summary>
+        private Request synchronousRequest;
 
         /// <summary>
         /// Where the scene being loaded goes; MoveAllRootObject uses it once.
@@ -85,7 +91,7 @@ namespace DefaultNamespace.General
             if (ForceNextSceneLoadingSynchronous)
             {
                 ForceNextSceneLoadingSynchronous = false;
-                Load(request);
+                synchronousRequest = request;
             }
             else
             {
@@ -95,7 +101,13 @@ namespace DefaultNamespace.General
 
         private void Update()
         {
-            if (requests.Count > 0)
+            if (synchronousRequest != null)
+            {
+                var request = synchronousRequest;
+                synchronousRequest = null;
+                Load(request);
+            }
+            else if (requests.Count > 0)
             {
                 Load(requests.Dequeue());
             }
@@ -147,6 +159,7 @@ namespace DefaultNamespace.General
         {
             LoadSchedulerNotifier.NotifyUnloadStart();
             singleton.requests.Clear();
+            singleton.synchronousRequest = null;
             var operations = singleton.loadedScenes.Select(l => SceneManager.UnloadSceneAsync(l.scene)).ToList();
             foreach (var loaded in singleton.loadedScenes)
             {

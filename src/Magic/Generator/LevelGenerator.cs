@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using DefaultNamespace.General;
+using Magic.Packages.MagicLoading.Runtime.Data;
 using UnityEngine;
 
 namespace Magic.Generator
@@ -28,7 +29,8 @@ namespace Magic.Generator
         public Settings GetSettings => runtimeSettings;
 
         /// <summary>
-        /// Names of the rooms used so far in this run; they are not chosen again until a new run.
+        /// Guids of the level database's rooms used so far in this run; they are not chosen again
+        /// until a new run.
         /// </summary>
         private List<string> runBannedRooms = new List<string>();
 
@@ -66,13 +68,13 @@ namespace Magic.Generator
             }
 
             layout.position = offset;
-            runBannedRooms.AddRange(layout.rooms.Select(r => r.roomDesc.name));
+            runBannedRooms.AddRange(layout.rooms.Select(r => LevelDatabase.GetRoom(r.roomDesc)?.Guid));
             onGenerated(true, layout);
         }
 
         private LevelLayout BuildLayout(System.Random random)
         {
-            var pool = level.rooms.Where(r => !runBannedRooms.Contains(r.name)).OrderBy(r => random.Next()).ToList();
+            var pool = level.rooms.Where(r => !runBannedRooms.Contains(LevelDatabase.GetRoom(r)?.Guid)).OrderBy(r => random.Next()).ToList();
             if (level.roomCount < 1 || pool.Count < level.roomCount)
             {
                 return null;

@@ -211,9 +211,9 @@ namespace Magic.RoomEditor
                 for (int i = 0; i < door.doorData.size; i++)
                 {
                     oldTile = TileType.None;
-                    // This reads only the first door cell, not cell i, so its OneWay state is
-                    // applied to every cell of the door.
-                    if (GetGroundTileAtCoords(doorCoord.x, doorCoord.y).type == TileType.OneWay)
+                    bool alongX = door.doorData.orientation == Door.Orientation.Up ||
+                                  door.doorData.orientation == Door.Orientation.Down;
+                    if (GetGroundTileAtCoords(doorCoord.x + (alongX ? i : 0), doorCoord.y + (alongX ? 0 : i)).type == TileType.OneWay)
                         oldTile = TileType.OneWay;
 
                     if (door.doorData.orientation == Door.Orientation.Up ||

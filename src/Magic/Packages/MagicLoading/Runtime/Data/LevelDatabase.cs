@@ -57,8 +57,15 @@ namespace Magic.Packages.MagicLoading.Runtime.Data
         /// </summary>
         public static T GetDescriptor<T>(RoomDescriptor roomDescriptor) where T : Object
         {
-            var room = Instance.rooms.FirstOrDefault(r => r.descriptors.Contains(roomDescriptor));
-            return room?.GetDescriptor<T>();
+            return GetRoom(roomDescriptor)?.GetDescriptor<T>();
+        }
+
+        /// <summary>
+        /// The room that holds roomDescriptor, or null.
+        /// </summary>
+        public static Room GetRoom(RoomDescriptor roomDescriptor)
+        {
+            return Instance.rooms.FirstOrDefault(r => r.descriptors.Contains(roomDescriptor));
         }
 
         public static bool GetGenerator(string guid, out Generator generator)
