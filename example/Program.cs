@@ -10,7 +10,8 @@ using UnityEngine.EventSystems;
 /// <summary>
 /// Plays the engine: builds the content, then reads typed lines. A console command goes to the
 /// CUDLR console; the host lines below stand for the player and the game's menus. After each line
-/// it runs frames and prints what changed.
+/// it runs frames and prints what changed. A line that throws is logged as an error, as the engine
+/// logs a script's exception, and the next line is read.
 /// </summary>
 public static class Program
 {
@@ -23,7 +24,7 @@ public static class Program
     {
         content = GameContent.Build();
         Console.WriteLine("Started. Console commands: LoadLevelLayout <name>, LoadGraphAndGenerate <guid>, InitializeSeedValue <n>, AddCurrentSeedToClipboard, ReloadLevel.");
-        Console.WriteLine("Host lines: move <x> <y>, step <frames>, map mini|full|teleport|none, axis <name> <value>, teleport, save, load, menu.");
+        Console.WriteLine("Host lines: move <x> <y>, step <frames>, map mini|full|teleport|none, axis <name> <value>, teleport, open, save, load, menu.");
         string line;
         while ((line = Console.ReadLine()) != null)
         {
@@ -34,7 +35,16 @@ public static class Program
             }
 
             Console.WriteLine("> " + line);
-            var frames = Run(line.Split(' ', StringSplitOptions.RemoveEmptyEntries));
+            var frames = FramesPerLine;
+            try
+            {
+                frames = Run(line.Split(' ', StringSplitOptions.RemoveEmptyEntries));
+            }
+            catch (Exception e)
+            {
+                Debug.LogError(e);
+            }
+
             EngineHost.Step(frames);
             PrintChanges();
         }
@@ -79,8 +89,21 @@ public static class Program
                     break;
                 }
 
-                map.SetTeleporterPlayer(selected.GetComponentInChildren<MapIcon>().AssociatedObject);
-                EventSystem.current.SetSelectedGameObject(null);
+                selected.GetComponentInChildren<BasicMapIcon>().TeleportPlayerToOwner();
+                break;
+            case "open":
+                // The player breaks the secret walls of their room: each linked secret door opens.
+                foreach (var door in content.levelManager.CurrentPlayerRoom.doorList)
+                {
+                    var secret = door.secretRoomGpe ? door.secretRoomGpe.GetComponent<SecretDoor>() : null;
+                    if (secret != null && secret.otherRoom != null)
+                    {
+                        secret.Open();
+                        Console.WriteLine("opened " + secret.room.gameObject.scene.name + " wall off " + !secret.door.doorObj.activeSelf + ", "
+                            + secret.otherRoom.gameObject.scene.name + " wall off " + !secret.otherDoor.doorObj.activeSelf);
+                    }
+                }
+
                 break;
             case "save":
                 SaveManager.Save<BasicRoomEditorSlotData>();

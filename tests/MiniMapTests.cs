@@ -170,7 +170,7 @@ public class MiniMapTests : World
         Assert.Equal("TPIcon", EventSystem.current.currentSelectedGameObject.tag);
 
         Map.SetDisplayToTeleportMap();
-        Map.SetTeleporterPlayer(owner);
+        ((BasicMapIcon)icon).TeleportPlayerToOwner();
         Assert.Equal(new Vector3(32, 2, 0), content.player.position);
         Assert.Equal("Minimap", Mode);
 

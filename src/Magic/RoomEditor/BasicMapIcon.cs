@@ -5,5 +5,12 @@ namespace Magic.RoomEditor
     /// </summary>
     public class BasicMapIcon : MapIcon
     {
+        /// <summary>
+        /// The teleport map's choice of this icon: the player goes to its owner.
+        /// </summary>
+        public void TeleportPlayerToOwner()
+        {
+            MiniMap.singleton.SetTeleporterPlayer(AssociatedObject);
+        }
     }
 }
