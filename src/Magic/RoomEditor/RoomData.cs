@@ -211,16 +211,14 @@ namespace Magic.RoomEditor
                 for (int i = 0; i < door.doorData.size; i++)
                 {
                     oldTile = TileType.None;
-                    bool alongX = door.doorData.orientation == Door.Orientation.Up ||
-                                  door.doorData.orientation == Door.Orientation.Down;
-                    if (GetGroundTileAtCoords(doorCoord.x + (alongX ? i : 0), doorCoord.y + (alongX ? 0 : i)).type == TileType.OneWay)
+                    Vector2Int cell = door.doorData.orientation == Door.Orientation.Up ||
+                                      door.doorData.orientation == Door.Orientation.Down
+                        ? new Vector2Int(doorCoord.x + i, doorCoord.y)
+                        : new Vector2Int(doorCoord.x, doorCoord.y + i);
+                    if (GetGroundTileAtCoords(cell.x, cell.y).type == TileType.OneWay)
                         oldTile = TileType.OneWay;
 
-                    if (door.doorData.orientation == Door.Orientation.Up ||
-                        door.doorData.orientation == Door.Orientation.Down)
-                        SetGroundTileAtCoords(doorCoord.x + i, doorCoord.y, oldTile);
-                    else
-                        SetGroundTileAtCoords(doorCoord.x, doorCoord.y + i, oldTile);
+                    SetGroundTileAtCoords(cell.x, cell.y, oldTile);
                 }
             }
             catch (Exception e)
