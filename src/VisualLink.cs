@@ -60,7 +60,7 @@ public class VisualLink : MonoBehaviour
         if (endSize <= endAnchor.size && endSize >= endAnchor.minSize   && endAnchor.occupencie <= 1f   )
         {
             // not enough occupencie left
-            if (startAnchor.occupencie + startOccupencie > 1f && endAnchor.occupencie + endOccupencie > 1f)
+            if (startAnchor.occupencie + startOccupencie > 1f || endAnchor.occupencie + endOccupencie > 1f)
                 return default;
 
 

@@ -44,7 +44,7 @@ public class ComponentTests : World
         var folder = new GameObject("Folder").transform;
         var start = Anchor(0, 0);
         var end = Anchor(0, 6);
-        start.occupencie = 0.6f;
+        start.occupencie = 0.5f;
 
         var instance = link.TryToInstantiateLink(start, end, folder);
         Assert.Same(folder, instance.transform.parent);

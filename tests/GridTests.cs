@@ -23,6 +23,8 @@ public class GridTests
         var copy = new Array2D<int>(grid);
         copy.pattern[0, 0] = 7;
         Assert.Equal(1, grid.pattern[0, 0]);
+        copy.LineXArray2D(1);
+        Assert.Equal(new[,] { { 7, 2 }, { 9, 9 } }, copy.pattern);
 
         var updated = new Array2D<int>(new Vector2Int(3, 1)) { defaultValue = 9 }.UpdateArray(grid.pattern);
         Assert.Equal(new[,] { { 1 }, { 3 }, { 9 } }, updated);
@@ -151,10 +153,12 @@ public class GridTests
     {
         var map = new Array2D<Vector3>.PatternArray(null, new Vector2Int(4, 4), Vector3.zero);
         var light = new LightMapItem.Data { lightType = LightMapItem.Data.eType.Light, position = new Vector3(2, 2, 0), size = 1, globalColor = new Color(1, 0.5f, 0) };
+        map.SetValueAt(new Vector3(0.25f, 0, 0), new Vector2Int(2, 1));
 
         LightMapItem.ApplyOn(light, map, 1.5f);
         Assert.Equal(new Vector3(1, 0.5f, 0), map.GetValueAt(2, 2));
-        Assert.Equal(Vector3.zero, map.GetValueAt(2, 1));
+        // A cell at the radius keeps its value.
+        Assert.Equal(new Vector3(0.25f, 0, 0), map.GetValueAt(2, 1));
         LightMapItem.ApplyOn(light, map, 1.5f);
         Assert.Equal(new Vector3(1.5f, 1f, 0), map.GetValueAt(2, 2));
 

@@ -4,6 +4,7 @@ using System.Reflection;
 using DefaultNamespace.General;
 using Magic.Generator;
 using Magic.Packages.MagicLoading.Runtime.Data;
+using Magic.Packages.MagicLoading.Runtime.Loading;
 using Magic.RoomEditor;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -182,5 +183,16 @@ public class MiniMapTests : World
         Map.RemoveItem(other);
         Map.RemoveItem(other);
         Assert.Equal(0, IconCount);
+
+        // An owner shown after another was destroyed still gets its icon; one never shown is not
+        // removed, and without a minimap disabling and enabling an owner does nothing.
+        PoolManager.Instantiate(content.teleporter, LoadedRoom("Hall").transform);
+        Step(1);
+        Assert.Equal(1, IconCount);
+        Map.RemoveItem(new GameObject("Lamp").AddComponent<MapIconOwner>());
+        Object.DestroyImmediate(Map.gameObject);
+        other.gameObject.SetActive(false);
+        other.gameObject.SetActive(true);
+        Assert.Empty(errors);
     }
 }

@@ -33,9 +33,10 @@ public class RoomTests : World
         Assert.Equal(new Vector2(16, 7), room.CellToWorld(2, 3, TextAnchor.MiddleRight));
         Assert.Equal(new Vector2(15, 8), room.CellToWorld(2, 3, TextAnchor.UpperCenter));
         Assert.Equal(new Vector2(14, 8), room.CellToWorld(2, 3, 0f, 1f));
-        Assert.Equal(new Vector2Int(0, 0), room.WorldToCell(new Vector2(9, 0)));
+        Assert.Equal(new Vector2Int(-1, 0), room.WorldToCell(new Vector2(9, 0)));
         Assert.Equal(new Vector2Int(1, 2), room.WorldToCell(new Vector2(13.9f, 5.9f)));
         Assert.True(room.IsOutOfRoom(new Vector2(60, 0)));
+        Assert.True(room.IsOutOfRoom(new Vector2(9, 0)));
 
         Assert.Equal(-1, room.GetSpaceAtCoords(1, 1));
         room.roomSpaceMap = new float[room.mapSize.x * room.mapSize.y];

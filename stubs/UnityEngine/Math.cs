@@ -20,6 +20,7 @@ namespace UnityEngine
 		public static float Clamp01( float v ) => Clamp( v, 0f, 1f );
 		public static float Lerp( float a, float b, float t ) => a + ( b - a ) * Clamp01( t );
 		public static int CeilToInt( float f ) => (int)Math.Ceiling( f );
+		public static int FloorToInt( float f ) => (int)Math.Floor( f );
 	}
 
 	public struct Vector2 : IEquatable<Vector2>

@@ -317,12 +317,10 @@ namespace DefaultNamespace.General
                 float t = Time.unscaledTime;
                 layout.position = positionOffset;
 
-                // The lambda reads currentAdditionalLayoutIndex when the load finishes, not when
-                // it was requested. Two layouts requested before either callback runs get indices
-                // in completion order, which may differ from their order in additionalLayouts, and
-                // GetLayoutIndex relies on that order.
+                // The lambda looks the index up with GetLayoutIndex when the load finishes, so it
+                // follows the layout's place in additionalLayouts whatever order loads finish in.
                 LoadScheduler.LoadScene(LevelDatabase.GetDescriptor<LevelDescriptor>(layout.rooms[0].roomDesc), positionOffset,
-                    (scenes) => { singleton.OnRoomLoaded(0, null, scenes, t, layout, singleton.currentAdditionalLayoutIndex, positionOffset);
+                    (scenes) => { singleton.OnRoomLoaded(0, null, scenes, t, layout, singleton.GetLayoutIndex(layout), positionOffset);
                         singleton.currentAdditionalLayoutIndex++;
                     }, LoadSceneMode.Additive);
             }
@@ -885,6 +883,7 @@ namespace DefaultNamespace.General
                 {
                     if (beingUnloaded[j].roomNode == currentLoadInfos[i].roomNode)
                     {
+                        loadInfosPool.PutBackAvailable(currentLoadInfos[i]);
                         currentLoadInfos.RemoveAt(i);
                         i--;
                         break;
@@ -898,6 +897,7 @@ namespace DefaultNamespace.General
                 {
                     if (farToUnLoad[j].roomNode == currentLoadInfos[i].roomNode)
                     {
+                        loadInfosPool.PutBackAvailable(currentLoadInfos[i]);
                         currentLoadInfos.RemoveAt(i);
                         i--;
                         break;
@@ -910,6 +910,7 @@ namespace DefaultNamespace.General
                 {
                     if (i != j && currentLoadInfos[j].roomNode == currentLoadInfos[i].roomNode)
                     {
+                        loadInfosPool.PutBackAvailable(currentLoadInfos[i]);
                         currentLoadInfos.RemoveAt(i);
                         i--;
                         break;
@@ -1340,9 +1341,8 @@ namespace DefaultNamespace.General
 
         /// <summary>
         /// Depth-first search for the hop count from rn to target, returning -1 when target is
-        /// unreachable. linkAlreadyVisited is shared across branches and never cleared during the
-        /// search, so a node reached first by a longer branch is not revisited, and the result is a
-        /// path length, not always the shortest.
+        /// unreachable. linkAlreadyVisited holds only the current path, as each branch is taken off
+        /// it once searched, so every route is tried and the result is the shortest.
         /// </summary>
         private int ComputeDistanceRecursive(RoomNode rn, LevelLayout l, int currentDist, List<RoomNode> linkAlreadyVisited, RoomNode target)
         {
@@ -1369,6 +1369,7 @@ namespace DefaultNamespace.General
 
 
                     int tmpdist = ComputeDistanceRecursive(c, l, currentDist, linkAlreadyVisited, target);
+                    linkAlreadyVisited.Remove(c);
                     if (tmpdist != -1)
                     {
                         if (dist > tmpdist)
@@ -1421,8 +1422,8 @@ namespace DefaultNamespace.General
                 savedData.levelManagerSaveData.visitedRoomIndexes.Add(room.runtimeIndexInGraph);
             }
 
-            // This throws if no generation descriptor is set, as with a hand-loaded layout.
-            savedData.levelManagerSaveData.currentLevel = LevelGenerator.Instance.level.name;
+            // With no generation descriptor set, as with a hand-loaded layout, no level is saved.
+            savedData.levelManagerSaveData.currentLevel = LevelGenerator.Instance.level ? LevelGenerator.Instance.level.name : null;
 
             savedData.levelManagerSaveData.save_runBannedRoomGUIDs =
                 LevelGenerator.Instance.GetRunBannedRooms();

@@ -36,6 +36,7 @@ namespace Magic.RoomEditor
 		{
 			size    = toCopy.size;
 			pattern = new T[ size.x, size.y ];
+			defaultValue = toCopy.defaultValue;
 			for( var x = 0; x < size.x; x++ )
 			{
 				for( var y = 0; y < size.y; y++ )

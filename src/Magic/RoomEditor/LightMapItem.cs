@@ -59,11 +59,11 @@ namespace Magic.RoomEditor
 				for( var y = 0; y < winSize; y++ )
 				{
 					// Past the radius percent goes above 1, and Vector3.Lerp clamps, so those
-					// cells receive their own current value again and are doubled.
+					// cells keep their current value.
 					var percent      = Vector2.Distance( new Vector2( topLeft.x + x + realCenter.x, topLeft.y + y + realCenter.y ), lightDescriptor.position ) * percentIncr;
 					var pos          = new Vector2Int( topLeft.x + x, topLeft.y + y );
 					var currentValue = lightMap.GetValueAt( pos );
-					var wantedValue  = currentValue + Vector3.Lerp( lightValue, lightMap.GetValueAt( pos ), percent );
+					var wantedValue  = currentValue + Vector3.Lerp( lightValue, Vector3.zero, percent );
 					var finalValue   = new Vector3( Mathf.Min( maxValue, wantedValue.x ), Mathf.Min( maxValue, wantedValue.y ), Mathf.Min( maxValue, wantedValue.z ) );
 					lightMap.SetValueAt( finalValue, pos );
 				}

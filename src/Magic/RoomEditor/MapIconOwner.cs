@@ -28,10 +28,13 @@ namespace Magic.RoomEditor
             // minimap.
             if (displayed||!gameObject.activeSelf || SingletonNoEdit<MiniMap>.singleton == null) return;
 
-            // Until the icon asset has loaded, the display is put off until the loaded flag
-            // becomes true.
+            // Until the icon asset has loaded, it is loaded and the display is put off until the
+            // loaded flag becomes true.
             if (!loaded) 
+            {
+                SingletonNoEdit<ResourceLoader>.singleton.LoadSingle(mapIcon, false, SetLoaded);
                 StartCoroutine(MagicUtility.RunWhenTrue(EffectiveDisplay, GetLoaded));
+            }
             else
                 EffectiveDisplay();
         }
@@ -82,16 +85,18 @@ namespace Magic.RoomEditor
         }
 
         /// <summary>
-        /// These calls do not check whether the MiniMap singleton exists.
+        /// These calls do nothing when there is no MiniMap singleton.
         /// </summary>
         public void OnDisable()
         {
-            SingletonNoEdit<MiniMap>.singleton.DisableItem(this);
+            if (SingletonNoEdit<MiniMap>.singleton != null)
+                SingletonNoEdit<MiniMap>.singleton.DisableItem(this);
         }
 
         public void OnEnable()
         {
-            SingletonNoEdit<MiniMap>.singleton.EnableItem(this);
+            if (SingletonNoEdit<MiniMap>.singleton != null)
+                SingletonNoEdit<MiniMap>.singleton.EnableItem(this);
         }
 
         public void OnInstantiate()

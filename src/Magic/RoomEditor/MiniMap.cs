@@ -299,6 +299,7 @@ namespace Magic.RoomEditor
             {
                 rendTex.Release();
             }
+            LoadSchedulerNotifier.OnUnloadStart -= OnUnloadStart;
         }
 
         public void MapZoomUpdate(float zoomInput)
@@ -593,7 +594,7 @@ namespace Magic.RoomEditor
             if (iconsList == null)
                 return;
 
-            if (iconsList.TryGetValue(mapIconOwnerRef.MyMapIcon, out var g))
+            if (mapIconOwnerRef.MyMapIcon && iconsList.TryGetValue(mapIconOwnerRef.MyMapIcon, out var g))
             {
                 iconsList.Remove(mapIconOwnerRef.MyMapIcon);
                 PoolManager.Release(g.Item2, false, true);
@@ -611,7 +612,7 @@ namespace Magic.RoomEditor
 
         public void SelectIcon(MapIconOwner owner)
         {
-            if (iconsList.TryGetValue(owner.MyMapIcon, out var g))
+            if (owner.MyMapIcon && iconsList.TryGetValue(owner.MyMapIcon, out var g))
             {
                 EventSystem.current.SetSelectedGameObject(g.Item1);
             }
@@ -737,6 +738,7 @@ namespace Magic.RoomEditor
             if (rendTex != null)
             {
                 rendTex.Release();
+                Destroy(rendTex);
             }
 
             maskMaterial.SetFloat(RatioId, (float)miniMapSize.x / miniMapSize.y);

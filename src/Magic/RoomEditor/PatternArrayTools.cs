@@ -20,7 +20,7 @@ namespace Magic.RoomEditor
 
 		/// <summary>
 		/// Both axes share one min and max so their relative scale is kept. When every value is
-		/// equal the range is zero and the division gives infinity or NaN.
+		/// equal the range is zero and every value maps to 0.
 		/// </summary>
 		public static Array2D<Color>.PatternArray ConvertVector2ToColor( Array2D<Vector2>.PatternArray from )
 		{
@@ -37,7 +37,7 @@ namespace Magic.RoomEditor
 			}
 
 			// For example, with min -2 and max 2, a value of 0 maps to 0.5.
-			var maxInverse = 1 / ( maxValue - minValue );
+			var maxInverse = maxValue > minValue ? 1 / ( maxValue - minValue ) : 0;
 			var outColor   = new Array2D<Color>.PatternArray( null, from.size, Color.black );
 			
 			for( var i = 0; i < outColor.array.Length; i++ )

@@ -330,14 +330,14 @@ namespace Magic.RoomEditor
             return data;
         }
         /// <summary>
-        /// The int cast truncates toward zero, so small negative offsets give cell 0. For example,
-        /// -0.5 tile maps to 0, not to -1.
+        /// Rounds down, so small negative offsets give cell -1. For example, -0.5 tile maps to -1,
+        /// outside the room.
         /// </summary>
         public Vector2Int WorldToCell(Vector2 pos)
         {
             Vector2 toReturn = pos - (Vector2) CachedPos;
             toReturn /= tileSize;
-            return new Vector2Int((int) toReturn.x, (int) toReturn.y);
+            return new Vector2Int(Mathf.FloorToInt(toReturn.x), Mathf.FloorToInt(toReturn.y));
         }
 
         /// <summary>
