@@ -57,7 +57,7 @@ public class GameplayPatternEditor : SerializedScriptableObject, IOverridesSeria
             return new GameplayPatternEditorData()
             {
                 weight = this.weight
-            }; ;
+            };
         }
     }
 

@@ -48,7 +48,7 @@ public class MicroBehavior : ScriptableObject
                 checkType = this.checkType,
 
                 weight = this.weight,
-            };;
+            };
         }
     }
 
