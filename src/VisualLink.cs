@@ -109,7 +109,7 @@ public class VisualLink : MonoBehaviour
                     
 
                     instance = Instantiate(prefab.gameObject, posStart, rotation);
-                    instance.gameObject.SetActive(true);
+                    instance.SetActive(true);
 
                     var localScale = instance.transform.localScale;
 

@@ -1022,7 +1022,7 @@ namespace DefaultNamespace.General
             }
 
             float time = Time.unscaledTime;
-            var offsetedPos = (Vector3)(loadInfo.levelLayout.position + loadInfo.roomNode.position);
+            var offsetedPos = loadInfo.levelLayout.position + loadInfo.roomNode.position;
             loadStartedIndexes.Add(roomIndex);
 
             LoadInfo currentLoadInfo = new LoadInfo(loadInfo);

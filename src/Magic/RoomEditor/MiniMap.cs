@@ -270,8 +270,8 @@ namespace Magic.RoomEditor
             // The player position is turned into 0..1 UV over the map bounds. For example, with
             // xMin = -10, width 40 and x = 10, u = 0.5. Positions outside the bounds give UV
             // outside 0..1.
-            playerPosUv.x = (float)(mapData.playerPosition.x - xMin) / miniMapSize.x;
-            playerPosUv.y = (float)(mapData.playerPosition.y - yMin) / miniMapSize.y;
+            playerPosUv.x = (mapData.playerPosition.x - xMin) / miniMapSize.x;
+            playerPosUv.y = (mapData.playerPosition.y - yMin) / miniMapSize.y;
 
             PaintOnUV(playerPosUv);
         }
@@ -281,8 +281,8 @@ namespace Magic.RoomEditor
             // This uncovers the whole room at once, centred on the room. The brush is the room
             // size plus the revelation offsets, expressed as a fraction of the map. Integer
             // division halves odd sizes downward, so a 7-wide room centres at +3.
-            playerPosUv.x = (float)(rd.CachedPos.x + rd.mapSize.x / 2 - xMin) / miniMapSize.x;
-            playerPosUv.y = (float)(rd.CachedPos.y + rd.mapSize.y / 2 - yMin) / miniMapSize.y;
+            playerPosUv.x = (rd.CachedPos.x + rd.mapSize.x / 2 - xMin) / miniMapSize.x;
+            playerPosUv.y = (rd.CachedPos.y + rd.mapSize.y / 2 - yMin) / miniMapSize.y;
 
             fogRectSize.x = rd.mapSize.x + XOffsetOnRoomRevelation;
             fogRectSize.y = rd.mapSize.y + YOffsetOnRoomRevelation;
@@ -435,7 +435,6 @@ namespace Magic.RoomEditor
 
         public void SetMapViewToPlayer()
         {
-            Rect r = fullMapHolder.rect;
             mapMoveOffset.x = -mapData.playerPosition.x * zoom;
             mapMoveOffset.y = -mapData.playerPosition.y * zoom;
         }
@@ -646,7 +645,7 @@ namespace Magic.RoomEditor
             {
                 if (roomNode.position.x + roomNode.roomDesc.roomSize.x > maxX)
                 {
-                    maxX = (int)roomNode.position.x + (int)roomNode.roomDesc.roomSize.x;
+                    maxX = (int)roomNode.position.x + roomNode.roomDesc.roomSize.x;
                 }
 
                 if (roomNode.position.x < xMin)
@@ -656,7 +655,7 @@ namespace Magic.RoomEditor
 
                 if (roomNode.position.y + roomNode.roomDesc.roomSize.y > maxY)
                 {
-                    maxY = (int)roomNode.position.y + (int)roomNode.roomDesc.roomSize.y;
+                    maxY = (int)roomNode.position.y + roomNode.roomDesc.roomSize.y;
                 }
 
                 if (roomNode.position.y < yMin)

@@ -335,7 +335,7 @@ namespace Magic.RoomEditor
         /// </summary>
         public Vector2Int WorldToCell(Vector2 pos)
         {
-            Vector2 toReturn = pos - (Vector2) CachedPos;
+            Vector2 toReturn = pos - CachedPos;
             toReturn /= tileSize;
             return new Vector2Int(Mathf.FloorToInt(toReturn.x), Mathf.FloorToInt(toReturn.y));
         }
@@ -493,7 +493,7 @@ namespace Magic.RoomEditor
                     {
                         // This uses the live transform positions rather than CachedPos, unlike the
                         // read path.
-                        Vector2 trans = (Vector2) ((item.transform.position - CachedTrans.position) / tileSize);
+                        Vector2 trans = (item.transform.position - CachedTrans.position) / tileSize;
                       
 
                         if (x >= trans.x && x < trans.x + item.mapSize.x &&
