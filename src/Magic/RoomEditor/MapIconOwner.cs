@@ -26,13 +26,13 @@ namespace Magic.RoomEditor
         {
             // Does nothing if the icon is already shown, the object is inactive, or there is no
             // minimap.
-            if (displayed||!gameObject.activeSelf || SingletonNoEdit<MiniMap>.singleton == null) return;
+            if (displayed||!gameObject.activeSelf || MiniMap.singleton == null) return;
 
             // Until the icon asset has loaded, it is loaded and the display is put off until the
             // loaded flag becomes true.
             if (!loaded) 
             {
-                SingletonNoEdit<ResourceLoader>.singleton.LoadSingle(mapIcon, false, SetLoaded);
+                ResourceLoader.singleton.LoadSingle(mapIcon, false, SetLoaded);
                 StartCoroutine(MagicUtility.RunWhenTrue(EffectiveDisplay, GetLoaded));
             }
             else
@@ -52,15 +52,15 @@ namespace Magic.RoomEditor
         private void EffectiveDisplay()
         {
             displayed = true;
-            SingletonNoEdit<MiniMap>.singleton.DisplayItem(this,startDisabled);
+            MiniMap.singleton.DisplayItem(this,startDisabled);
         }
 
         public void Hide()
         {
             if (!displayed) return;
 
-            if (SingletonNoEdit<MiniMap>.singleton != null)
-                SingletonNoEdit<MiniMap>.singleton.RemoveItem(this);
+            if (MiniMap.singleton != null)
+                MiniMap.singleton.RemoveItem(this);
 
             displayed = false;
         }
@@ -68,7 +68,7 @@ namespace Magic.RoomEditor
         private void Start()
         {
             // Display runs once the icon asset has loaded.
-            SingletonNoEdit<ResourceLoader>.singleton.LoadSingle(mapIcon, false, Display);
+            ResourceLoader.singleton.LoadSingle(mapIcon, false, Display);
         }
 
         public void OnDestroy()
@@ -89,14 +89,14 @@ namespace Magic.RoomEditor
         /// </summary>
         public void OnDisable()
         {
-            if (SingletonNoEdit<MiniMap>.singleton != null)
-                SingletonNoEdit<MiniMap>.singleton.DisableItem(this);
+            if (MiniMap.singleton != null)
+                MiniMap.singleton.DisableItem(this);
         }
 
         public void OnEnable()
         {
-            if (SingletonNoEdit<MiniMap>.singleton != null)
-                SingletonNoEdit<MiniMap>.singleton.EnableItem(this);
+            if (MiniMap.singleton != null)
+                MiniMap.singleton.EnableItem(this);
         }
 
         public void OnInstantiate()
@@ -111,9 +111,9 @@ namespace Magic.RoomEditor
         public IEnumerator OnPrePool()
         {
             if (loaded)
-                SingletonNoEdit<ResourceLoader>.singleton.LoadSingle(mapIcon, false);
+                ResourceLoader.singleton.LoadSingle(mapIcon, false);
             else
-                SingletonNoEdit<ResourceLoader>.singleton.LoadSingle(mapIcon, false, SetLoaded);
+                ResourceLoader.singleton.LoadSingle(mapIcon, false, SetLoaded);
 
             yield break;
         }

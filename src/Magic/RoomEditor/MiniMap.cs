@@ -369,14 +369,14 @@ namespace Magic.RoomEditor
         /// </summary>
         public static void RemoveMiniMap()
         {
-            SingletonNoEdit<MiniMap>.singleton.SetDisplayToNoMap();
-            SingletonNoEdit<MiniMap>.singleton.canShowMinimap = false;
+            singleton.SetDisplayToNoMap();
+            singleton.canShowMinimap = false;
         }
 
         public static void ReAddMiniMap()
         {
-            SingletonNoEdit<MiniMap>.singleton.canShowMinimap = true;
-            SingletonNoEdit<MiniMap>.singleton.SetDisplayToMiniMap();
+            singleton.canShowMinimap = true;
+            singleton.SetDisplayToMiniMap();
         }
 
         public virtual void SetDisplayToNoMap()
@@ -808,7 +808,7 @@ namespace Magic.RoomEditor
 
         private Color32[] TileDataToSpecificColor32(TileData[] data, int roomCategory)
         {
-            Color roomCategoryColor = SingletonSerializedScriptableObject<RoomCategories>.Instance.GetRoomCategoryColor(roomCategory);
+            Color roomCategoryColor = RoomCategories.Instance.GetRoomCategoryColor(roomCategory);
             // The category colour is converted to opaque bytes, and its alpha is ignored.
             Color32 roomColor = new Color32((byte)(roomCategoryColor.r * 255), (byte)(roomCategoryColor.g * 255), (byte)(roomCategoryColor.b * 255), 255);
             Color32 emptyColor = new Color32(0, 0, 0, 0);
