@@ -59,7 +59,7 @@ public class GridTests
         Assert.Equal(6, array.GetIndex(2, 1));
         Assert.Null(array.GetIndex(-1, 0));
         Assert.Null(array.GetIndex(3, Vector2Int.right));
-        Assert.Equal(4, array.GetUsafeValueAt(4, 0));
+        Assert.Equal(4, array.GetUnsafeValueAt(4, 0));
 
         array.SetValueAt(9, 5, 0);
         array.SetValueAt(8, new Vector2Int(1, 1));

@@ -258,7 +258,7 @@ namespace Magic.RoomEditor
 			/// No bounds check, so an x outside the row spills into a neighbouring row instead of
 			/// throwing.
 			/// </summary>
-			public T GetUsafeValueAt( int x, int y )
+			public T GetUnsafeValueAt( int x, int y )
 			{
 				return this.array[ y * this.size.x + x ];
 			}
@@ -392,8 +392,7 @@ namespace Magic.RoomEditor
 			}
 
 			/// <summary>
-			/// The variables named left, right, up and down hold the opposite neighbours, so the
-			/// result is (left neighbour - right neighbour, lower neighbour - upper neighbour).
+			/// The result is (left neighbour - right neighbour, lower neighbour - upper neighbour).
 			/// Outside cells count as 0.
 			/// </summary>
 			private static Vector2 GetNormAt( int x, int y, Array2D<float>.PatternArray heightMap )
@@ -401,18 +400,18 @@ namespace Magic.RoomEditor
 				var index = heightMap.GetUnsafeIndex( new Vector2Int( x, y ) );
 
 				var rightIndex = heightMap.GetIndex( index, Vector2Int.right );
-				var left       = !rightIndex.HasValue ? 0 : heightMap.array[ rightIndex.Value ];
+				var right      = !rightIndex.HasValue ? 0 : heightMap.array[ rightIndex.Value ];
 
 				var leftIndex = heightMap.GetIndex( index, Vector2Int.left );
-				var right     = !leftIndex.HasValue ? 0 : heightMap.array[ leftIndex.Value ];
+				var left      = !leftIndex.HasValue ? 0 : heightMap.array[ leftIndex.Value ];
 
 				var upIndex = heightMap.GetIndex( index, Vector2Int.up );
-				var down    = !upIndex.HasValue ? 0 : heightMap.array[ upIndex.Value ];
+				var up      = !upIndex.HasValue ? 0 : heightMap.array[ upIndex.Value ];
 
 				var downIndex = heightMap.GetIndex( index, Vector2Int.down );
-				var up        = !downIndex.HasValue ? 0 : heightMap.array[ downIndex.Value ];
+				var down      = !downIndex.HasValue ? 0 : heightMap.array[ downIndex.Value ];
 
-				var norm = new Vector2( right - left, up - down );
+				var norm = new Vector2( left - right, down - up );
 				return norm;
 			}
 
@@ -461,8 +460,7 @@ namespace Magic.RoomEditor
 						return true;
 					} );
 
-					var Iweight = percentPt * iradius;
-					thickness += Iweight;
+					thickness += percentPt * iradius;
 				}
 
 				return thickness;
@@ -480,8 +478,8 @@ namespace Magic.RoomEditor
 				{
 					for( int x = 0; x < pattern.size.x; x++ )
 					{
-						var mapValue = GetUsafeValueAt( position.x + x, position.y + y );
-						var patValue = pattern.GetUsafeValueAt( x, y );
+						var mapValue = GetUnsafeValueAt( position.x + x, position.y + y );
+						var patValue = pattern.GetUnsafeValueAt( x, y );
 						if( !condition( mapValue, patValue ) )
 							return false;
 					}
@@ -522,11 +520,11 @@ namespace Magic.RoomEditor
 				{
 					for( int x = 0; x <= this.size.x - pattern.size.x; x++ )
 					{
-						var thisMap = new Vector2Int( x, y );
-						if( UnsafePatternMatching( thisMap, pattern, condition ) )
+						var position = new Vector2Int( x, y );
+						if( UnsafePatternMatching( position, pattern, condition ) )
 						{
 							if( probability == 1 || UnityEngine.Random.value < probability )
-								matches.Add( thisMap );
+								matches.Add( position );
 						}
 					}
 				}
@@ -539,7 +537,7 @@ namespace Magic.RoomEditor
 			/// Starts from -1, so the pattern may hang over the border; cells outside the map read
 			/// as outsideBoundsValue.
 			/// </summary>
-			public List<Vector2Int> GetPatternPositionsIncludeOutsideTiles( PatternArray pattern, Func<T, T, bool> condition = null, float probabily = 1 )
+			public List<Vector2Int> GetPatternPositionsIncludeOutsideTiles( PatternArray pattern, Func<T, T, bool> condition = null, float probability = 1 )
 			{
 				if( condition == null )
 					condition = ( map, pat ) => map.Equals( pat );
@@ -549,11 +547,11 @@ namespace Magic.RoomEditor
 				{
 					for( int x = -1; x <= this.size.x; x++ )
 					{
-						var thisMap = new Vector2Int( x, y );
-						if( PatternMatching( thisMap, pattern, condition ) )
+						var position = new Vector2Int( x, y );
+						if( PatternMatching( position, pattern, condition ) )
 						{
-							if( probabily == 1 || UnityEngine.Random.value < probabily )
-								matches.Add( thisMap );
+							if( probability == 1 || UnityEngine.Random.value < probability )
+								matches.Add( position );
 						}
 					}
 				}

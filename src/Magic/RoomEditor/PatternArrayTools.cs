@@ -53,17 +53,17 @@ namespace Magic.RoomEditor
 			// Lerp clamps t to 0..1, so any radius of 1 or more steps by 1 degree (360 samples)
 			// and radius 0 steps by 50 degrees. Returns how many samples the plot accepted.
 			float angleIncrement    = Mathf.Lerp( 50, 1, radius );
-			var nbPointTested = 0;
+			var nbPointAccepted = 0;
 			for( var angle = 0f; angle < 360; angle += angleIncrement )
 			{
 				var angleRadian = angle * Mathf.PI / 180f;
 				var x           = ( int )( radius * Mathf.Cos( angleRadian ) ) + center.x;
 				var y           = ( int )( radius * Mathf.Sin( angleRadian ) ) + center.y;
 				if( plot( x, y ) )
-					nbPointTested++;
+					nbPointAccepted++;
 			}
 
-			return nbPointTested;
+			return nbPointAccepted;
 
 		}
 
