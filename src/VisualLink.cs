@@ -181,8 +181,8 @@ public class VisualLink : MonoBehaviour
         var startConstraintPos = pos + Quaternion.Euler(0, 0, orientation - angleRange*0.5f) * Vector3.up * minDistanceRange;
         var endConstraintPos = pos + Quaternion.Euler(0, 0, orientation - angleRange*0.5f) * Vector3.up * maxDistanceRange;
 
-        var startC2onstraintPos = pos + Quaternion.Euler(0, 0, orientation + angleRange*0.5f) * Vector3.up * minDistanceRange;
-        var endC2onstraintPos = pos + Quaternion.Euler(0, 0, orientation + angleRange*0.5f) * Vector3.up * maxDistanceRange;
+        var startSecondConstraintPos = pos + Quaternion.Euler(0, 0, orientation + angleRange*0.5f) * Vector3.up * minDistanceRange;
+        var endSecondConstraintPos = pos + Quaternion.Euler(0, 0, orientation + angleRange*0.5f) * Vector3.up * maxDistanceRange;
 
         Gizmos.color = Color.yellow;
         Gizmos.DrawLine(startConstraintPos, endConstraintPos);
@@ -191,14 +191,11 @@ public class VisualLink : MonoBehaviour
         Gizmos.DrawLine(pos, endPrefabPos);
         
 
-        var sphrereRadiusStart = startSize;
-        var sphrereRadiusEnd = endSize;
+        Gizmos.DrawWireSphere(pos, startSize);
 
-        Gizmos.DrawWireSphere(pos, sphrereRadiusStart);
-
-        Gizmos.DrawWireSphere(endPrefabPos, sphrereRadiusEnd);
+        Gizmos.DrawWireSphere(endPrefabPos, endSize);
 
         Gizmos.color = Color.yellow;
-        Gizmos.DrawLine(startC2onstraintPos, endC2onstraintPos);
+        Gizmos.DrawLine(startSecondConstraintPos, endSecondConstraintPos);
     }
 }

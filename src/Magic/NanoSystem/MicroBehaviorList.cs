@@ -74,16 +74,14 @@ namespace Magic.NanoSystem
 			// than" test passes, so the result is null.
 			float percentage = UnityEngine.Random.Range( 0.0f, maxPercentage );
 
-			float temp = 0;
+			float cumulativeWeight = 0;
 			for( int i = 0; i < effectiveToTest.Count; i++ )
 			{
+				cumulativeWeight += effectiveToTest[ i ].behavior.allData.CurrentData.weight;
+				if( percentage < cumulativeWeight )
 				{
-					temp += effectiveToTest[ i ].behavior.allData.CurrentData.weight;
-					if( percentage < temp )
-					{
-						returnBehavior = effectiveToTest[ i ];
-						break;
-					}
+					returnBehavior = effectiveToTest[ i ];
+					break;
 				}
 			}
 

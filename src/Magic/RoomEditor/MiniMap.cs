@@ -755,10 +755,10 @@ namespace Magic.RoomEditor
             // starts hidden.
             rendTex = new RenderTexture(miniMapSize.x / 2, miniMapSize.y / 2, 0, RenderTextureFormat.ARGB4444);
             rendTex.Create();
-            var temp2 = RenderTexture.active;
+            var previousActive = RenderTexture.active;
             RenderTexture.active = rendTex;
             GL.Clear(true, true, Color.clear);
-            RenderTexture.active = temp2;
+            RenderTexture.active = previousActive;
             mapMask.GetComponent<RawImage>().texture = rendTex;
         }
 
@@ -773,7 +773,7 @@ namespace Magic.RoomEditor
             maskMaterial.SetFloat(CenterXId, uv.x);
             maskMaterial.SetFloat(CenterYId, uv.y);
 
-            var temp1 = RenderTexture.active;
+            var previousActive = RenderTexture.active;
 
             // The mask is painted by copying the current mask to a temporary texture and blitting
             // it back through the brush material, so each stamp adds to the fog already uncovered
@@ -782,7 +782,7 @@ namespace Magic.RoomEditor
             Graphics.Blit(tempRend, rendTex, maskMaterial);
 
             RenderTexture.ReleaseTemporary(tempRend);
-            RenderTexture.active = temp1;
+            RenderTexture.active = previousActive;
         }
 
         public void MakeRoomMinimapOnLoad(RoomData data)
